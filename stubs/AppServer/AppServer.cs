@@ -6,8 +6,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
 using Mono.Data.Sqlite;
 using KNmLiptuBD.ServiceReference;
 
@@ -24,10 +26,20 @@ namespace AppServer
             db = new SqliteConnection("Data Source=:memory:");
             db.Open();
             Exec(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AppServer.sql")));
+            string address = "net.tcp://localhost:" + args[0] + "/";
+            NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
             ServiceHost host = new ServiceHost(typeof(Service));
-            host.AddServiceEndpoint(typeof(IKNmLiptuWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + args[0] + "/");
+            host.AddServiceEndpoint(typeof(IKNmLiptuWCF), binding, address);
             host.Open();
-            Console.WriteLine("AppServer listening on net.tcp://localhost:" + args[0] + "/");
+            // Mono's net.tcp listener can leave a connection unaccepted when it comes while the accept
+            // path is still cold, until the next connection arrives. So the server calls itself once
+            // before it says it listens, and each bare connection made while that call waits wakes the
+            // listener up. That session stays open: the listener can lose a connection that comes while
+            // another session is closing.
+            IKNmLiptuWCF self = new ChannelFactory<IKNmLiptuWCF>(binding, address).CreateChannel();
+            Task warmUp = Task.Run(() => self.BuscarFechaServidor());
+            while (!warmUp.Wait(500)) new TcpClient("localhost", int.Parse(args[0])).Close();
+            Console.WriteLine("AppServer listening on " + address);
             Thread.Sleep(Timeout.Infinite);
         }
 
