@@ -250,8 +250,11 @@ namespace KNmLiptuBD
             g_valueB = valueB;
             // The contract requires a session, so replacing the channel starts a new server
             // session. Server-side state, including the login, must be set again through
-            // ProgramLogin.
+            // ProgramLogin. The old channel is aborted once the new one is made, so its
+            // connection and server session don't stay open.
+            IKNmLiptuWCF old = com;
             com = new KactusDiscovery.ServiceWrapper<IKNmLiptuWCF>(valueA, valueB).Channel;
+            if (old != null) { ((IClientChannel)old).Abort(); }
 
         }
 
