@@ -17,7 +17,7 @@ namespace KNmLiptuBD
         /// <summary>
         /// Must be called before any other member, because it creates the channel they all use.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         #endregion
 
         #region Grupo - Programa

@@ -38,7 +38,7 @@ namespace KNmLiptuBD
         {
             // Both values are null until Set_Appserver has run once, so reconnecting is only
             // meaningful after the client has set up the server and logged in.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // The login result code and the out values land in the shared g_ fields, overwriting
             // what the client's own login stored there.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) { throw new System.Runtime.InteropServices.COMException(g_Txterror); }
@@ -241,19 +241,19 @@ namespace KNmLiptuBD
         private object g_data_in = null;
         private object g_data_out = null;
         private string g_Txterror = null;
-        private string g_valueA = null;
-        private string g_valueB = null;
+        private string g_host = null;
+        private string g_port = null;
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // The contract requires a session, so replacing the channel starts a new server
             // session. Server-side state, including the login, must be set again through
             // ProgramLogin. The old channel is aborted once the new one is made, so its
             // connection and server session don't stay open.
             IKNmLiptuWCF old = com;
-            com = new KactusDiscovery.ServiceWrapper<IKNmLiptuWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<IKNmLiptuWCF>(host, port).Channel;
             if (old != null) { ((IClientChannel)old).Abort(); }
 
         }
