@@ -83,7 +83,7 @@ namespace KNmLiptuBD
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
             // A null CommandText is sent as an empty string.
-            if (CommandText == null) { CommandText = ""; };
+            if (CommandText == null) { CommandText = ""; }
             if (Params is DBNull) { Params = ""; }
 
             object[] oLisParams;
@@ -334,8 +334,7 @@ namespace KNmLiptuBD
         {
             try
             {
-                DateTime dtresultado = com.BuscarFechaServidor();
-                return dtresultado;
+                return com.BuscarFechaServidor();
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -405,9 +404,7 @@ namespace KNmLiptuBD
             {
                 object[] mLisParamGenerica = (object[])pDataIN;
 
-                int iConfirma = com.GenerarRMT(mLisParamGenerica);
-
-                return iConfirma;
+                return com.GenerarRMT(mLisParamGenerica);
             }
 
             catch (System.ServiceModel.FaultException ex)
