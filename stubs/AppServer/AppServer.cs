@@ -27,16 +27,15 @@ namespace AppServer
             db.Open();
             Exec(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AppServer.sql")));
             string address = "net.tcp://localhost:" + args[0] + "/";
-            NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
             ServiceHost host = new ServiceHost(typeof(Service));
-            host.AddServiceEndpoint(typeof(IKNmLiptuWCF), binding, address);
+            host.AddServiceEndpoint(typeof(IKNmLiptuWCF), new NetTcpBinding(SecurityMode.None), address);
             host.Open();
             // Mono's net.tcp listener can leave a connection unaccepted when it comes while the accept
             // path is still cold, until the next connection arrives. So the server calls itself once
             // before it says it listens, and each bare connection made while that call waits wakes the
             // listener up. That session stays open: the listener can lose a connection that comes while
             // another session is closing.
-            IKNmLiptuWCF self = new ChannelFactory<IKNmLiptuWCF>(binding, address).CreateChannel();
+            IKNmLiptuWCF self = new KactusDiscovery.ServiceWrapper<IKNmLiptuWCF>("localhost", args[0]).Channel;
             Task warmUp = Task.Run(() => self.BuscarFechaServidor());
             while (!warmUp.Wait(500)) new TcpClient("localhost", int.Parse(args[0])).Close();
             Console.WriteLine("AppServer listening on " + address);
